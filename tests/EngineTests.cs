@@ -92,12 +92,15 @@ namespace LANRARIO.Tests
             return scene.LandChannel.AllParcels().Select(p => p.LandData).First(l => l.GlobalID == Id(parcel));
         }
 
-        private static object Sql(string sql)
+        private static object Sql(string sql, params object[] values)
         {
             using (MySqlConnection conn = new MySqlConnection(Db))
             {
                 conn.Open();
-                return new MySqlCommand(sql, conn).ExecuteScalar();
+                MySqlCommand cmd = new MySqlCommand(sql, conn);
+                for (int i = 0; i < values.Length; i++)
+                    cmd.Parameters.AddWithValue("@" + i, values[i]);
+                return cmd.ExecuteScalar();
             }
         }
 
@@ -108,16 +111,7 @@ namespace LANRARIO.Tests
 
         private static void Enqueue(string type, string region, string parcel, string owner)
         {
-            using (MySqlConnection conn = new MySqlConnection(Db))
-            {
-                conn.Open();
-                MySqlCommand cmd = new MySqlCommand("INSERT INTO rental_commands (command_type, region, parcel_id, target_avatar_uuid) VALUES (@t, @r, @p, @o)", conn);
-                cmd.Parameters.AddWithValue("@t", type);
-                cmd.Parameters.AddWithValue("@r", region);
-                cmd.Parameters.AddWithValue("@p", parcel);
-                cmd.Parameters.AddWithValue("@o", owner);
-                cmd.ExecuteNonQuery();
-            }
+            Sql("INSERT INTO rental_commands (command_type, region, parcel_id, target_avatar_uuid) VALUES (@0, @1, @2, @3)", type, region, parcel, owner);
         }
 
         private static string Statuses()
@@ -217,8 +211,8 @@ namespace LANRARIO.Tests
         {
             Start();
             ClearDatabase();
-            Sql("INSERT INTO rental_name_cache VALUES ('Blue Bay', '" + P1 + "', 'Lote do cache'), ('Red Rock', '" + P3 + "', 'Lote vermelho')");
-            Sql("INSERT INTO bluebay.land VALUES ('" + P2 + "', 'Lote do banco')");
+            Sql("INSERT INTO rental_name_cache VALUES ('Blue Bay', @0, 'Lote do cache'), ('Red Rock', @1, 'Lote vermelho')", P1, P3);
+            Sql("INSERT INTO bluebay.land VALUES (@0, 'Lote do banco')", P2);
 
             Run("vlbengine setparcelowner " + P1 + " " + Owner + " Blue_Bay");
             Assert.Contains("OWNER ALTERADO COM SUCESSO. Regiao=Blue Bay | Parcel=" + P1, Logged());
@@ -240,7 +234,7 @@ namespace LANRARIO.Tests
             Start();
             m_engine.AddRegion(new Scene(""));
             ClearDatabase();
-            Sql("INSERT INTO bluebay.land VALUES ('" + P2 + "', 'Lote do banco')");
+            Sql("INSERT INTO bluebay.land VALUES (@0, 'Lote do banco')", P2);
             Enqueue("SET_OWNER", "blue-bay", P2, Owner);
             Enqueue("SET_OWNER", "Green Hill", P1, Owner);
             Enqueue("RENT", "Blue Bay", P1, Owner);
@@ -267,7 +261,7 @@ namespace LANRARIO.Tests
         public void Job6_TimerAppliesAPendingRowByItself()
         {
             ClearDatabase();
-            Sql("INSERT INTO rental_name_cache VALUES ('Red Rock', '" + P3 + "', 'Lote vermelho')");
+            Sql("INSERT INTO rental_name_cache VALUES ('Red Rock', @0, 'Lote vermelho')", P3);
             Enqueue("SET_OWNER", "Red Rock", P3, Owner);
 
             Start("PollIntervalSeconds=2");
