@@ -60,7 +60,12 @@ namespace OpenSim.Region.Framework.Scenes
     public class Scene
     {
         public RegionInfo RegionInfo { get; } = new RegionInfo();
-        public ILandChannel LandChannel { get; } = new LandChannel();
+        private readonly LandChannel m_land = new LandChannel();
+
+        public ILandChannel LandChannel
+        {
+            get { return m_land; }
+        }
 
         /// <summary>Console commands registered on this scene, each bound to its module's name.</summary>
         public Dictionary<string, Action<string[]>> Commands { get; } = new Dictionary<string, Action<string[]>>();
@@ -78,10 +83,8 @@ namespace OpenSim.Region.Framework.Scenes
         /// <summary>Adds a parcel to the region's land, numbering it locally from 1.</summary>
         public void AddParcel(UUID parcelID, UUID ownerID, string name)
         {
-            ((LandChannel)LandChannel).Parcels.Add(new LandObject
-            {
-                LandData = new LandData { GlobalID = parcelID, LocalID = ((LandChannel)LandChannel).Parcels.Count + 1, OwnerID = ownerID, Name = name }
-            });
+            LandData data = new LandData { GlobalID = parcelID, LocalID = m_land.Parcels.Count + 1, OwnerID = ownerID, Name = name };
+            m_land.Parcels.Add(new LandObject { LandData = data });
         }
     }
 
