@@ -37,7 +37,7 @@ namespace LANRARIO.ModularEngine
         private bool m_queueEnabled = true;
         private int m_pollIntervalSeconds = 5;
         private System.Timers.Timer m_queueTimer;
-        private bool m_isProcessingQueue = false;
+        private int m_isProcessingQueue = 0;
 
         private static readonly ILog m_log =
             LogManager.GetLogger(typeof(ModularEngineModule));
@@ -381,17 +381,16 @@ namespace LANRARIO.ModularEngine
 
         /// <summary>
         /// Single entry point for both the timer and the "processqueue" console command. The busy
-        /// flag makes an overlapping tick return at once instead of running a second pass.
+        /// flag is taken atomically, so an overlapping tick or command returns at once instead of
+        /// running a second pass on the same row.
         /// </summary>
         private void ProcessQueueSafe()
         {
             if (!m_enabled || !m_queueEnabled)
                 return;
 
-            if (m_isProcessingQueue)
+            if (System.Threading.Interlocked.CompareExchange(ref m_isProcessingQueue, 1, 0) != 0)
                 return;
-
-            m_isProcessingQueue = true;
 
             try
             {
@@ -413,7 +412,7 @@ namespace LANRARIO.ModularEngine
             {
                 // Cleared in finally so a failed pass does not leave the flag set and block every
                 // later tick.
-                m_isProcessingQueue = false;
+                System.Threading.Interlocked.Exchange(ref m_isProcessingQueue, 0);
             }
         }
 
