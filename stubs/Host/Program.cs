@@ -17,7 +17,7 @@ public static class Program
     {
         BasicConfigurator.Configure(LogManager.GetRepository(Assembly.GetEntryAssembly()));
 
-        string settingsPath = args.Length > 0 ? args[0] : "002_LANRARIOModularEngine/LANRARIOModularEngine.ini";
+        string settingsPath = args.Length > 0 ? args[0] : "LANRARIO.ModularEngine/LANRARIOModularEngine.ini";
         string regionsPath = args.Length > 1 ? args[1] : "stubs/Host/regions.ini";
 
         new LANRARIOSearchModule();
